@@ -95,6 +95,16 @@ namespace OpenAV.Tests
 		}
 
 		[Fact]
+		public void ExitIsAnsweredForwardedAndEndsProgram()
+		{
+			Start();
+			Assert.Equal("200 OK", Send("app|exit"));
+			Receive("app|exit");
+			Assert.True(program.WaitForExit(10000));
+			Assert.Equal(0, program.ExitCode);
+		}
+
+		[Fact]
 		public void MissingDriveIsReportedAndBusStillAnswers()
 		{
 			Start(withDrive: false);

@@ -65,6 +65,7 @@ namespace OpenAV
 								canWork = false;
 								//Invio Messaggio a tutti di chiusura
 								Bus.SetMsg("app", "exit");
+								Gtk.Application.Quit();
 							}
 							
 							sw.WriteLine("200 OK");
