@@ -35,7 +35,7 @@ public class SocketClient
 			if (soc.Connected)
 			{							
 				    //invio il messaggio
-				    Byte[] BytesSent= Encoding.ASCII.GetBytes(cMsg);
+				    Byte[] BytesSent= Encoding.UTF8.GetBytes(cMsg);
 					if (soc!=null)
 						soc.Send(BytesSent);
 					

@@ -92,6 +92,7 @@ namespace OpenAV.Tests
 			Receive("RealTime|C:\\/a.txt", () => File.WriteAllText(Path.Combine(drive, "a.txt"), "a"));
 			Directory.CreateDirectory(Path.Combine(drive, "sub"));
 			Receive("RealTime|C:\\/sub/b.txt", () => File.WriteAllText(Path.Combine(drive, "sub", "b.txt"), "b"));
+			Receive("RealTime|C:\\/perché.txt", () => File.WriteAllText(Path.Combine(drive, "perché.txt"), "c"));
 		}
 
 		[Fact]
