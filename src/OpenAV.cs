@@ -9,7 +9,7 @@ namespace OpenAV
 		public static void Main (string[] args)
 		{
 			Gtk.Application.Init ();
-			Bus cambus = new Bus();
+			Bus bus = new Bus();
 			try {
 				watcher = new FileSystemWatcher();
 			       //Setto il path che devo osservare
