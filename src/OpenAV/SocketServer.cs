@@ -17,8 +17,8 @@ namespace OpenAV
 			cAddress=address;
 			cPort=port;
 			
-			Thread threadClient = new Thread (new ThreadStart(StartListen));
-			threadClient.Start();
+			Thread threadServer = new Thread (new ThreadStart(StartListen));
+			threadServer.Start();
 		}
 		
 		void StartListen()
